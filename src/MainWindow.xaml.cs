@@ -149,6 +149,7 @@ public partial class MainWindow : Window
     {
         MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Information);
         Application.Current.Shutdown();
+        Environment.Exit(0);
     }
     public static string ReadRegistryString(RegistryKey regKey, string registryPath, string keyName)
     {
