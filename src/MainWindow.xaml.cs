@@ -35,7 +35,7 @@ public partial class MainWindow : Window
             // Step 1: Close the Main Application
             UpdateStatus("Closing main application...");
             UpdateProgressBar(25);
-            CloseMainApplication();
+            await Task.Run(CloseMainApplication);
 
             // Step 2: Locate the MSI file
             UpdateStatus("Locating update package...");
@@ -45,7 +45,7 @@ public partial class MainWindow : Window
             // Step 3: Start the MSI installation process
             UpdateStatus("Starting update...");
             UpdateProgressBar(75);
-            InstallUpdate(installerFilePath);
+            await Task.Run(() => InstallUpdate(installerFilePath));
 
             // Step 4: Finish update
             UpdateStatus("Update completed.");
