@@ -45,13 +45,13 @@ public partial class MainWindow : Window
             // Step 3: Start the MSI installation process
             UpdateStatus("Starting update...");
             UpdateProgressBar(75);
-            await Task.Run(() => InstallUpdate(installerFilePath));
+            var exitCode = await Task.Run(() => InstallUpdate(installerFilePath));
 
             // Step 4: Finish update
             UpdateStatus("Update completed.");
             UpdateProgressBar(100);
 
-            if (System.IO.File.Exists(@"C:\Program Files\QUALETRO\Cockpit3\Cockpit3.exe"))
+            if (exitCode is 0 or 1641 or 3010 && System.IO.File.Exists(@"C:\Program Files\QUALETRO\Cockpit3\Cockpit3.exe"))
             {
                 try
                 {
@@ -86,7 +86,7 @@ public partial class MainWindow : Window
             process.WaitForExit();
         }
     }
-    private void InstallUpdate(string installerPath)
+    private int InstallUpdate(string installerPath)
     {
         var timestamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
         string values = ReadRegistryString(Registry.LocalMachine, registryRoot, "DISABLE_WTABLET_WARNING");
@@ -127,6 +127,7 @@ public partial class MainWindow : Window
         }
         var process = Process.Start(psi);
         process!.WaitForExit();
+        return process.ExitCode;
     }
     private string GetInstallerFilePath()
     {
