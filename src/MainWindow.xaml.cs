@@ -83,7 +83,10 @@ public partial class MainWindow : Window
         foreach (var process in Process.GetProcessesByName("Cockpit3"))
         {
             process.CloseMainWindow();
-            process.WaitForExit();
+            if (!process.WaitForExit(TimeSpan.FromMinutes(2)))
+            {
+                throw new TimeoutException("BetrSign®COCKPIT did not close.");
+            }
         }
     }
     private int InstallUpdate(string installerPath)
