@@ -2,14 +2,7 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Windows;
-using System.Security.Principal;
 using Microsoft.Win32;
-
-using System.Windows.Controls;
-using System.Windows.Threading;
-using System.Windows.Media.Animation;
-using System.Net.Http;
-using System.Runtime.CompilerServices;
 
 namespace C3Updater;
 public partial class MainWindow : Window
