@@ -93,7 +93,7 @@ public partial class MainWindow : Window
         }
         var logPath = Path.Combine(
        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-            "QUALETRO", "Cockpit3", Environment.UserName, $"Logs",
+            "QUALETRO", "Cockpit3", Environment.UserName, "Logs",
             $"cockpit3_install_{timestamp}.log");
         ProcessStartInfo psi;
         var ext = Path.GetExtension(installerPath).ToLowerInvariant();
@@ -150,10 +150,9 @@ public partial class MainWindow : Window
     }
     public static string ReadRegistryString(RegistryKey regKey, string registryPath, string keyName)
     {
-        RegistryKey key = regKey;
         try
         {
-            using (RegistryKey tmpkey = key.OpenSubKey(registryPath))
+            using (RegistryKey tmpkey = regKey.OpenSubKey(registryPath))
             {
                 if (tmpkey != null)
                 {
